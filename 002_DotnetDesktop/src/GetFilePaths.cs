@@ -1,0 +1,9 @@
+namespace Dotnet_Desktop
+{
+    /// <summary>
+    /// This class has no members.
+    /// </summary>
+    class GetFilePaths
+    {
+    }
+}
