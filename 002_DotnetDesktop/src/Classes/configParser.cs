@@ -324,30 +324,32 @@ namespace Dotnet_Desktop.Classes
         private ConfigParser _ConfigLoader;
 
         /// <summary>
-        /// BaseDirectory ends with a path separator, so plain concatenation is enough. A "..\\"
-        /// prefix places the file in the parent of the application folder.
+        /// BaseDirectory is given a closing path separator where its host leaves it off (mono-service
+        /// does), so plain concatenation is enough. A "..\\" prefix places the file in the parent of
+        /// the application folder.
         /// </summary>
         private void SetFilePaths()
         {
-            _PATHTO_CYMEVIA_UPDATE_EXE_FILE = AppDomain.CurrentDomain.BaseDirectory + "SecureMailQ.exe";
-            _PATH_TO_GUI_UPDATER = AppDomain.CurrentDomain.BaseDirectory + "CheckForUpdates.exe";
-            _PATHTO_CYMEVIA_WIZARD_EXE_FILE = AppDomain.CurrentDomain.BaseDirectory + "Config.exe";
-            _PATHTO_CYMEVIA_LOCKFILE_FILE = AppDomain.CurrentDomain.BaseDirectory + "..\\lockfile";
-            _PATHTO_SERVICE_CONFIG_FILE = AppDomain.CurrentDomain.BaseDirectory + "..\\service.cfg";
-            _PATHTO_IFINSTALLED_FILE = AppDomain.CurrentDomain.BaseDirectory + "servchk.niffs";
-            _PATHTO_SUPPORT_TEAMVIEWER_EXE_FILE = AppDomain.CurrentDomain.BaseDirectory + "TeamViewerQS-VI-branded.exe";
-            _PATHTO_CYMEVIA_SERVICE_EXE_FILE = AppDomain.CurrentDomain.BaseDirectory + "CYMEVIA_DNservice.exe";
-            _PATHTO_CYMEVIA_SECURE_CFG_FILE = AppDomain.CurrentDomain.BaseDirectory + "..\\secure.cfg";
-            _PATHTO_CYMEVIA_UNC_CFG_FILE = AppDomain.CurrentDomain.BaseDirectory + "..\\unc.cfg";
-            _PATHTO_RUNNOSERVIEMODE_FILE = AppDomain.CurrentDomain.BaseDirectory + "appmode";
-            _CYMEVIA_SERVICE_FAIL_FILE_PATH = AppDomain.CurrentDomain.BaseDirectory + "..\\svf.deleteme";
-            _PATHTO_CYMEVIA_LASTRUN_LOG_FILE = AppDomain.CurrentDomain.BaseDirectory + "..\\lastrun.log";
-            _PATHTO_CYMEVIA_LASTRUN_SERVICE_LOG_FILE = AppDomain.CurrentDomain.BaseDirectory + "..\\lastrun_service.log";
-            _CYMEVIA_SERVICE_MANUAL_DL = AppDomain.CurrentDomain.BaseDirectory + @"..\DELETEME";
-            _PATHTO_SERVICE_NOTIFICATIONS = AppDomain.CurrentDomain.BaseDirectory + @"..\service_notifictations.log";
-            _PATHTO_REPORT_LOG = AppDomain.CurrentDomain.BaseDirectory + @"..\report.log";
-            _PATHTO_SERVICE_DL_FILE = AppDomain.CurrentDomain.BaseDirectory + @"..\service_downloading";
-            _PATHTO_JAVA_BIN = AppDomain.CurrentDomain.BaseDirectory + @"..\jre\bin\javaw.exe";
+            string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            _PATHTO_CYMEVIA_UPDATE_EXE_FILE = BaseDirectory + "SecureMailQ.exe";
+            _PATH_TO_GUI_UPDATER = BaseDirectory + "CheckForUpdates.exe";
+            _PATHTO_CYMEVIA_WIZARD_EXE_FILE = BaseDirectory + "Config.exe";
+            _PATHTO_CYMEVIA_LOCKFILE_FILE = BaseDirectory + "..\\lockfile";
+            _PATHTO_SERVICE_CONFIG_FILE = BaseDirectory + "..\\service.cfg";
+            _PATHTO_IFINSTALLED_FILE = BaseDirectory + "servchk.niffs";
+            _PATHTO_SUPPORT_TEAMVIEWER_EXE_FILE = BaseDirectory + "TeamViewerQS-VI-branded.exe";
+            _PATHTO_CYMEVIA_SERVICE_EXE_FILE = BaseDirectory + "CYMEVIA_DNservice.exe";
+            _PATHTO_CYMEVIA_SECURE_CFG_FILE = BaseDirectory + "..\\secure.cfg";
+            _PATHTO_CYMEVIA_UNC_CFG_FILE = BaseDirectory + "..\\unc.cfg";
+            _PATHTO_RUNNOSERVIEMODE_FILE = BaseDirectory + "appmode";
+            _CYMEVIA_SERVICE_FAIL_FILE_PATH = BaseDirectory + "..\\svf.deleteme";
+            _PATHTO_CYMEVIA_LASTRUN_LOG_FILE = BaseDirectory + "..\\lastrun.log";
+            _PATHTO_CYMEVIA_LASTRUN_SERVICE_LOG_FILE = BaseDirectory + "..\\lastrun_service.log";
+            _CYMEVIA_SERVICE_MANUAL_DL = BaseDirectory + @"..\DELETEME";
+            _PATHTO_SERVICE_NOTIFICATIONS = BaseDirectory + @"..\service_notifictations.log";
+            _PATHTO_REPORT_LOG = BaseDirectory + @"..\report.log";
+            _PATHTO_SERVICE_DL_FILE = BaseDirectory + @"..\service_downloading";
+            _PATHTO_JAVA_BIN = BaseDirectory + @"..\jre\bin\javaw.exe";
         }
 
         public Configuration ()
