@@ -22,9 +22,13 @@ typedef struct { char name[256]; } service;
 
 static char manager;
 
+/* The record's file name is the service name with its spaces made underscores, since the
+   mono-service script splits its arguments at spaces. */
 static void record(char *path, const char *name, const char *ext)
 {
-    snprintf(path, PATH_MAX, "%s/%s.%s", getenv("GALVALOR_SERVICES_DIR"), name, ext);
+    char *c = path + snprintf(path, PATH_MAX, "%s/", getenv("GALVALOR_SERVICES_DIR"));
+    snprintf(c, PATH_MAX - (c - path), "%s.%s", name, ext);
+    for (; *c; c++) if (*c == ' ') *c = '_';
 }
 
 /* Reads the display name (line 0) or the exe path (line 1) of a service record. */
