@@ -1,36 +1,70 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
+using Dotnet_Desktop;
 using Dotnet_Desktop.Classes;
 using Dotnet_Desktop.Properties;
 
 namespace SecurEmail
 {
     /// <summary>
-    /// The scheduler's main window: the live status, and the controls of the service.
+    /// The scheduler's main window: the live status, the downloads, the settings, the service, the
+    /// start at logon, the updates and the support contacts.
     /// </summary>
     public class Main : Form
     {
         Configuration config;
         StatusHandler status;
+        processHandler processes;
+        Updater updater;
         PictureBox statusPicture;
         Label statusText;
+        TextBox username;
+        TextBox savePath;
+        NumericUpDown interval;
+        CheckBox applicationMode;
+        Timer downloadTimer;
 
         public Main(bool CymeviaIsUpdated)
         {
             config = new Configuration();
             status = new StatusHandler(config);
+            processes = new processHandler(config);
+            updater = new Updater();
 
             Text = "Galvalor Scheduler " + Configuration.STR_CYMEVIA_VERSION_INFO;
             StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(640, 480);
+            ClientSize = new Size(640, 570);
             Controls.Add(new PictureBox { Image = Resources.CYMEVIA_LOGO, Location = new Point(12, 12), SizeMode = PictureBoxSizeMode.AutoSize });
             statusPicture = new PictureBox { Location = new Point(190, 18), Size = new Size(48, 48), SizeMode = PictureBoxSizeMode.Zoom };
             statusText = new Label { Location = new Point(250, 18), Size = new Size(378, 48), TextAlign = ContentAlignment.MiddleLeft };
             Controls.Add(statusPicture);
             Controls.Add(statusText);
 
-            FlowLayoutPanel service = AddGroup("Service", 12, 84, 616, 60);
+            FlowLayoutPanel downloads = AddGroup("Downloads", 12, 84, 616, 60);
+            AddButton(downloads, "Download now", delegate { DownloadNow(); });
+            AddButton(downloads, "Stop download", delegate { processes.killPromed(); });
+            AddButton(downloads, "Configure", delegate { processes.launchWizard(); });
+            AddButton(downloads, "Check for updates", delegate { CheckForUpdates(); });
+
+            GroupBox settings = new GroupBox { Text = "Settings", Location = new Point(12, 150), Size = new Size(616, 130) };
+            username = AddSetting(settings, "Username", 0, new TextBox());
+            savePath = AddSetting(settings, "Report save path", 1, new TextBox());
+            interval = AddSetting(settings, "Download interval (minutes)", 2, new NumericUpDown { Minimum = 1, Maximum = 35791 });
+            applicationMode = new CheckBox { Text = "Application mode (download from this window, not the service)", Location = new Point(10, 100), AutoSize = true };
+            settings.Controls.Add(applicationMode);
+            Button save = new Button { Text = "Save", Location = new Point(530, 96) };
+            save.Click += delegate { SaveSettings(); };
+            settings.Controls.Add(save);
+            Controls.Add(settings);
+            username.Text = config.ExternalConfig.DotnetUsername;
+            savePath.Text = config.ExternalConfig.ReportSavePath;
+            interval.Value = Math.Max(interval.Minimum, Math.Min(interval.Maximum, config.ExternalConfig.DownloadInterval / 60000));
+            applicationMode.Checked = config.ExternalConfig.ApplicationMode;
+
+            FlowLayoutPanel service = AddGroup("Service", 12, 286, 616, 60);
             AddButton(service, "Install Service", delegate
             {
                 config.service.installService();
@@ -46,6 +80,33 @@ namespace SecurEmail
             AddButton(service, "Start Service", delegate { config.service.startService(); });
             AddButton(service, "Stop Service", delegate { config.service.stopService(); });
 
+            FlowLayoutPanel logon = AddGroup("Start at logon", 12, 352, 616, 60);
+            AddButton(logon, "For this user", delegate { StatupShortcuts.CreateStartupFolderShortcut(true); });
+            AddButton(logon, "For all users", delegate { StatupShortcuts.CreateStartupFolderShortcut(false); });
+
+            GroupBox support = new GroupBox { Text = "Support", Location = new Point(12, 418), Size = new Size(616, 140) };
+            support.Controls.Add(new Label
+            {
+                Location = new Point(10, 20),
+                Size = new Size(470, 112),
+                Text = Configuration.CYMEVIA_COMPANY_NAME + Environment.NewLine +
+                    "Phone: " + Configuration.CYMEVIA_SUPPORT_PHONE_NUMBER + Environment.NewLine +
+                    "E-mail: " + Configuration.CYMEVIA_SUPPORT_EMAIL + Environment.NewLine +
+                    "Web: " + Configuration.CYMEVIA_WEBSITE_URL + Environment.NewLine +
+                    Configuration.CYMEVIA_SUPPORT_DAYS + ", " + Configuration.CYMEVIA_SUPPORT_TIME_MIN + " - " +
+                    Configuration.CYMEVIA_SUPPORT_TIME_MAX + " " + Configuration.CYMEVIA_SUPPORT_TIMEZONE + Environment.NewLine +
+                    Configuration.CYMEVIA_COPYRIGHT_INFO + Environment.NewLine +
+                    "Client version: " + config.ExternalConfig.JavaAppVersionStr
+            });
+            Button remoteSupport = new Button { Text = "Remote Support", Location = new Point(490, 20), AutoSize = true };
+            remoteSupport.Click += delegate { Process.Start(config.PATHTO_SUPPORT_TEAMVIEWER_EXE_FILE); };
+            support.Controls.Add(remoteSupport);
+            Controls.Add(support);
+
+            downloadTimer = new Timer();
+            downloadTimer.Tick += delegate { processes.launchDownloader(); };
+            SetDownloadTimer();
+
             Timer refresh = new Timer { Interval = 1000 };
             refresh.Tick += delegate { ShowStatus(); };
             refresh.Start();
@@ -54,6 +115,69 @@ namespace SecurEmail
                 status.updateStatus();
                 ShowStatus();
             };
+            if (CymeviaIsUpdated)
+            {
+                Shown += delegate { MessageBox.Show(this, "Galvalor Scheduler was updated to version " + Configuration.STR_CYMEVIA_VERSION_INFO + ".", Text); };
+            }
+        }
+
+        /// <summary>
+        /// In application mode the download client runs from here; otherwise the request file asks
+        /// the service for a download.
+        /// </summary>
+        void DownloadNow()
+        {
+            if (config.ExternalConfig.ApplicationMode)
+            {
+                processes.launchDownloader();
+            }
+            else
+            {
+                File.Create(config.CYMEVIA_SERVICE_MANUAL_DL).Close();
+            }
+        }
+
+        /// <summary>
+        /// In application mode this window downloads every DownloadInterval milliseconds.
+        /// </summary>
+        void SetDownloadTimer()
+        {
+            downloadTimer.Interval = config.ExternalConfig.DownloadInterval;
+            downloadTimer.Enabled = config.ExternalConfig.ApplicationMode;
+        }
+
+        void SaveSettings()
+        {
+            config.ExternalConfig.DotnetUsername = username.Text;
+            config.ExternalConfig.ReportSavePath = savePath.Text;
+            config.ExternalConfig.DownloadInterval = (int)interval.Value * 60000;
+            config.ExternalConfig.ApplicationMode = applicationMode.Checked;
+            config.ExternalConfig.SaveConfig();
+            SetDownloadTimer();
+        }
+
+        void CheckForUpdates()
+        {
+            if (updater.CYMEVIA_UpdateAvalable(Configuration.CYMEVIA_VERSION_INFO, config.ExternalConfig.JavaAppVersion))
+            {
+                if (MessageBox.Show(this, "An update is available. Download and install it now?", Text, MessageBoxButtons.YesNo) == DialogResult.Yes)
+                {
+                    updater.CheckForUpdates(Configuration.CYMEVIA_VERSION_INFO, config.ExternalConfig.JavaAppVersion, true);
+                }
+            }
+            else
+            {
+                MessageBox.Show(this, "No update is available.", Text);
+            }
+        }
+
+        static T AddSetting<T>(GroupBox group, string label, int row, T box) where T : Control
+        {
+            group.Controls.Add(new Label { Text = label, Location = new Point(10, 24 + row * 25), AutoSize = true });
+            box.Location = new Point(200, 20 + row * 25);
+            box.Width = 400;
+            group.Controls.Add(box);
+            return box;
         }
 
         FlowLayoutPanel AddGroup(string title, int x, int y, int width, int height)

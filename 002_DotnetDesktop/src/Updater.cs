@@ -24,7 +24,8 @@ namespace Dotnet_Desktop
             try
             {
                 string CYMEVIA_UPDATE_FOLDER = AppDomain.CurrentDomain.BaseDirectory + "Patch_" + CYMEVIA_LATEST_VERSION + ".exe";
-                string CYMEVIA_URL = "https://updates.example/pmeupdate";
+                // GALVALOR_UPDATE_URL points the check at another update server, such as a local one.
+                string CYMEVIA_URL = Environment.GetEnvironmentVariable("GALVALOR_UPDATE_URL") ?? "https://updates.example/pmeupdate";
                 {
                     WebClient wc = new WebClient();
                     wc.DownloadFile(CYMEVIA_URL, CYMEVIA_TEMP_UPDATE_FILE);

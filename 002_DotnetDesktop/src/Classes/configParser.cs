@@ -15,6 +15,7 @@ namespace Dotnet_Desktop.Classes
         string securemailConfig;
         string schedulerConfig;
         static string[] _schedulerOnlySettings = { "DownloadInterval", "ApplicationMode", "Installed" };
+        HashSet<string> _changedSettings = new HashSet<string>();
 
         public ConfigParser(string securemailConfig, string schedulerConfig)
         {
@@ -54,6 +55,7 @@ namespace Dotnet_Desktop.Classes
         public void ChangeSetting(string setting, string value)
         {
             _ChangeSetting(setting, value);
+            _changedSettings.Add(setting);
         }
 
         public string DotnetUsername
@@ -225,9 +227,15 @@ namespace Dotnet_Desktop.Classes
 
         public void SaveConfig()
         {
-            // Reloads only the secure-mail file, so keys read from it replace the values held in
-            // memory before writing. The scheduler file is not re-read here.
+            // Reloads only the secure-mail file, so what another program wrote there is kept, then
+            // puts back the settings changed since the last save. The scheduler file is not re-read.
+            Dictionary<string, string> changed = _changedSettings.ToDictionary(setting => setting, setting => _dictConfiguration[setting]);
             RefreshConfig(true);
+            foreach (KeyValuePair<string, string> entry in changed)
+            {
+                _ChangeSetting(entry.Key, entry.Value);
+            }
+            _changedSettings.Clear();
             // The backup must come before the writers open, because a StreamWriter truncates its
             // file on open and the original would be lost.
             BackupConfigFile();
