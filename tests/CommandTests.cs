@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -11,7 +12,8 @@ using Xunit;
 namespace Galvalor.Tests
 {
     /// <summary>
-    /// The window's commands: settings (D8), download (D4, D5), updates (D11), start at logon (D10).
+    /// The window's commands: settings (D8), download (D4, D5), stop download (D7), updates (D11),
+    /// start at logon (D10).
     /// </summary>
     public class CommandTests
     {
@@ -55,6 +57,28 @@ namespace Galvalor.Tests
 
             Assert.Contains("CheckForUpdates.exe ran", File.ReadAllText(Install.File("vendor_programs.log")));
             Assert.True(Install.WaitFor(() => Directory.GetFiles(reports).Length == 1, 10), "no report was saved");
+        }
+
+        [Fact]
+        public void StopDownloadGetsPastProcessesItCannotReadOrThatHaveExited()
+        {
+            // A running program named like the client's updater, with no version description.
+            string updater = Path.Combine(Install.NewFolder(), "Updater");
+            File.Copy("/bin/sleep", updater);
+            Process running = Process.Start(updater, "30");
+            Process exited = Process.Start("true");
+            exited.WaitForExit();
+            File.WriteAllText(Install.File("lockfile"), "");
+            try
+            {
+                new processHandler(new Configuration()).killPromed();
+                FindAndKill.KillPromedTree(exited.Id.ToString());
+            }
+            finally
+            {
+                running.Kill();
+            }
+            Assert.False(File.Exists(Install.File("lockfile")));
         }
 
         [Fact]

@@ -18,47 +18,55 @@ namespace Dotnet_Desktop
             foreach (Process process in Process.GetProcesses())
             {
                 // An "UpdateQ" name also starts with "Update", so such a process matches both
-                // checks and its tree is killed twice; the second attempt's errors are swallowed.
-                if (process.ProcessName.StartsWith("UpdateQ") && FileVersionInfo
-                    .GetVersionInfo(process.MainModule.FileName).FileDescription
-                    .Contains("LaunchAnywhere"))
+                // checks and its tree is killed twice. Reading the main module or its version info
+                // throws for a process this account cannot open or one with no FileDescription;
+                // such a process is skipped.
+                try
                 {
-                    KillPromedTree(process.Id.ToString());
-                }
-                if (process.ProcessName.StartsWith("Update") && FileVersionInfo
-                    .GetVersionInfo(process.MainModule.FileName).FileDescription
-                    .Contains("LaunchAnywhere"))
-                {
-                    KillPromedTree(process.Id.ToString());
-                }
-                if (process.ProcessName.StartsWith("Wizard") && FileVersionInfo
-                    .GetVersionInfo(process.MainModule.FileName).FileDescription
-                    .Contains("LaunchAnywhere"))
-                {
-                    KillPromedTree(process.Id.ToString());
-                }
-                if (process.ProcessName.StartsWith("SecureMailUpdated") && FileVersionInfo
-                    .GetVersionInfo(process.MainModule.FileName).FileDescription
-                    .Contains("LaunchAnywhere"))
-                {
-                    KillPromedTree(process.Id.ToString());
-                }
-                if (process.ProcessName.StartsWith("SecureMail"))
-                {
+                    if (process.ProcessName.StartsWith("UpdateQ") && FileVersionInfo
+                        .GetVersionInfo(process.MainModule.FileName).FileDescription
+                        .Contains("LaunchAnywhere"))
+                    {
+                        KillPromedTree(process.Id.ToString());
+                    }
+                    if (process.ProcessName.StartsWith("Update") && FileVersionInfo
+                        .GetVersionInfo(process.MainModule.FileName).FileDescription
+                        .Contains("LaunchAnywhere"))
+                    {
+                        KillPromedTree(process.Id.ToString());
+                    }
+                    if (process.ProcessName.StartsWith("Wizard") && FileVersionInfo
+                        .GetVersionInfo(process.MainModule.FileName).FileDescription
+                        .Contains("LaunchAnywhere"))
+                    {
+                        KillPromedTree(process.Id.ToString());
+                    }
+                    if (process.ProcessName.StartsWith("SecureMailUpdated") && FileVersionInfo
+                        .GetVersionInfo(process.MainModule.FileName).FileDescription
+                        .Contains("LaunchAnywhere"))
+                    {
+                        KillPromedTree(process.Id.ToString());
+                    }
+                    if (process.ProcessName.StartsWith("SecureMail"))
+                    {
 
-                    var pd = FileVersionInfo
-                    .GetVersionInfo(process.MainModule.FileName).FileDescription;
-                    if (pd.Contains("LaunchAnywhere") ||
-                        pd.Contains("GalvaLor"))
+                        var pd = FileVersionInfo
+                        .GetVersionInfo(process.MainModule.FileName).FileDescription;
+                        if (pd.Contains("LaunchAnywhere") ||
+                            pd.Contains("GalvaLor"))
+                        {
+                            KillPromedTree(process.Id.ToString());
+                        }
+                    }
+                    if (process.ProcessName.StartsWith("Config") && FileVersionInfo
+                        .GetVersionInfo(process.MainModule.FileName).FileDescription
+                        .Contains("GalvaLor"))
                     {
                         KillPromedTree(process.Id.ToString());
                     }
                 }
-                if (process.ProcessName.StartsWith("Config") && FileVersionInfo
-                    .GetVersionInfo(process.MainModule.FileName).FileDescription
-                    .Contains("GalvaLor"))
+                catch (System.Exception)
                 {
-                    KillPromedTree(process.Id.ToString());
                 }
                 // The delete runs once per process, not once in total, and a failure such as a
                 // file still in use is ignored.
@@ -79,8 +87,15 @@ namespace Dotnet_Desktop
       public static void KillPromedTree(string args)
       {
         int id = int.Parse(args);
-        // GetProcessById throws when the process has already exited, so it never returns null.
-        Process process = Process.GetProcessById(id);
+        // GetProcessById throws when the process has already exited; such a process is skipped.
+        Process process = null;
+        try
+        {
+            process = Process.GetProcessById(id);
+        }
+        catch (ArgumentException)
+        {
+        }
         if (process != null)
         {
             List<Process> taskkill = new List<Process>();

@@ -16,9 +16,11 @@ namespace Dotnet_Desktop
             int parentId = 0;
             try
             {
-                ManagementObject mo = new ManagementObject("win32_process.handle='" + p.Id.ToString() + "'");
-                mo.Get();
-                parentId = Convert.ToInt32(mo["ParentProcessId"]);
+                using (ManagementObject mo = new ManagementObject("win32_process.handle='" + p.Id.ToString() + "'"))
+                {
+                    mo.Get();
+                    parentId = Convert.ToInt32(mo["ParentProcessId"]);
+                }
             }
             catch
             {

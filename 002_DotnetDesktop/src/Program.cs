@@ -14,6 +14,7 @@ namespace Dotnet_Desktop
     {
 
         private static Mutex mutex = new Mutex(true, "{8F6F0AC4-B9A1-1337-A8CF-72F04E6BDE8F}");
+        [STAThreadAttribute]
         static void Main(string[] args)
         {
             if (File.Exists("DEBUG")) {
@@ -51,7 +52,6 @@ namespace Dotnet_Desktop
                 NativeMethods.PostMessage((IntPtr)NativeMethods.HWND_BROADCAST, NativeMethods.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
             }
         }
-        [STAThreadAttribute]
         public static bool IsAdministrator()
         {
             var identity = System.Security.Principal.WindowsIdentity.GetCurrent();

@@ -14,7 +14,7 @@ namespace Dotnet_Desktop
         private string CYMEVIA_LATEST_JAVA_APP = "0";
         string CYMEVIA_UPDATE_DOWNLOAD_URL;
         string CYMEVIA_LATEST_SUPPORTED_VERSION;
-        string CYMEVIA_FORCE_UPDATE;
+        string CYMEVIA_FORCE_UPDATE = string.Empty;
         private string CYMEVIA_FORCE_UPDATE_STRING = "<FORCE_UPDATE_TOKEN>";
         private bool CYMEVIA_UPDATE_AVAILABLE;
 
@@ -23,7 +23,6 @@ namespace Dotnet_Desktop
             CYMEVIA_UPDATE_AVAILABLE = false;
             try
             {
-                string CYMEVIA_UPDATE_FOLDER = AppDomain.CurrentDomain.BaseDirectory + "Patch_" + CYMEVIA_LATEST_VERSION + ".exe";
                 // GALVALOR_UPDATE_URL points the check at another update server, such as a local one.
                 string CYMEVIA_URL = Environment.GetEnvironmentVariable("GALVALOR_UPDATE_URL") ?? "https://updates.example/pmeupdate";
                 {
@@ -81,6 +80,7 @@ namespace Dotnet_Desktop
                 }
                 if (CYMEVIA_UPDATE_AVAILABLE & RunUpdate)
                 {
+                    string CYMEVIA_UPDATE_FOLDER = AppDomain.CurrentDomain.BaseDirectory + "Patch_" + CYMEVIA_LATEST_VERSION + ".exe";
                     WebClient wc = new WebClient();
                     wc.DownloadFile(CYMEVIA_UPDATE_DOWNLOAD_URL, CYMEVIA_UPDATE_FOLDER);
                     Process CymeviaUpdate = new Process();

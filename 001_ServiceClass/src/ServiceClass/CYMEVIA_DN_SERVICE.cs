@@ -69,12 +69,13 @@ namespace ServiceClass
                     EventLog.CreateEventSource(eventSource, logName);
                 } 
                 
-                EventLog cymevia_log;
                 try
                 {
-                    cymevia_log = new EventLog();
-                    cymevia_log.Source = eventSource;
-                    cymevia_log.WriteEntry(Message, type);
+                    using (EventLog cymevia_log = new EventLog())
+                    {
+                        cymevia_log.Source = eventSource;
+                        cymevia_log.WriteEntry(Message, type);
+                    }
                 }
                 catch
                 { }
@@ -113,6 +114,9 @@ namespace ServiceClass
             string PMEDNS = "/savecheck" + System.DateTime.Now.Millisecond.ToString();
             try
             {
+                // With no save path the probe would land at the drive root, so that counts as a failure.
+                if (string.IsNullOrEmpty(CYMEVIA_REPORT_SAVE_PATH))
+                    throw new DirectoryNotFoundException("No SavePath in " + PATHTO_CYMEVIA_SECURE_CFG_FILE);
                 //try to create a file in the report save location
                 File.Create(CYMEVIA_REPORT_SAVE_PATH + PMEDNS).Close();
                 FailedToSaveReports = false;
