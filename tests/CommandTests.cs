@@ -64,7 +64,8 @@ namespace Galvalor.Tests
         {
             // A running program named like the client's updater, with no version description.
             string updater = Path.Combine(Install.NewFolder(), "Updater");
-            File.Copy("/bin/sleep", updater);
+            // Copied by cp, so no process that another test forks here holds the copy open for writing.
+            Process.Start("cp", "/bin/sleep " + updater).WaitForExit();
             Process running = Process.Start(updater, "30");
             Process exited = Process.Start("true");
             exited.WaitForExit();
