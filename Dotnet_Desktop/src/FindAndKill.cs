@@ -50,10 +50,10 @@ namespace Dotnet_Desktop
                     if (process.ProcessName.StartsWith("SecureMail"))
                     {
 
-                        var pd = FileVersionInfo
+                        var description = FileVersionInfo
                         .GetVersionInfo(process.MainModule.FileName).FileDescription;
-                        if (pd.Contains("LaunchAnywhere") ||
-                            pd.Contains("GalvaLor"))
+                        if (description.Contains("LaunchAnywhere") ||
+                            description.Contains("GalvaLor"))
                         {
                             KillPromedTree(process.Id.ToString());
                         }
@@ -84,9 +84,9 @@ namespace Dotnet_Desktop
       /// The id arrives as a string and is parsed back, so a non-numeric value throws
       /// FormatException.
       /// </summary>
-      public static void KillPromedTree(string args)
+      public static void KillPromedTree(string pid)
       {
-        int id = int.Parse(args);
+        int id = int.Parse(pid);
         // GetProcessById throws when the process has already exited; such a process is skipped.
         Process process = null;
         try

@@ -31,8 +31,7 @@ namespace Dotnet_Desktop
             }
             try
             {
-                bool IsAdmin = IsAdministrator();
-                if (IsAdmin) Dotnet_Desktop.Classes.UserPermissions.AllowWriteAccess(AppDomain.CurrentDomain.BaseDirectory + @"..\");
+                if (IsAdministrator()) Dotnet_Desktop.Classes.UserPermissions.AllowWriteAccess(AppDomain.CurrentDomain.BaseDirectory + @"..\");
             }
             catch
             {
@@ -47,8 +46,8 @@ namespace Dotnet_Desktop
             }
             else
             {
-                ProgramAlreadyRunning ApplistaReminder = new ProgramAlreadyRunning();
-                ApplistaReminder.ShowDialog();
+                ProgramAlreadyRunning alreadyRunning = new ProgramAlreadyRunning();
+                alreadyRunning.ShowDialog();
                 NativeMethods.PostMessage((IntPtr)NativeMethods.HWND_BROADCAST, NativeMethods.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
             }
         }

@@ -80,11 +80,11 @@ namespace Dotnet_Desktop
                 }
                 if (CYMEVIA_UPDATE_AVAILABLE & RunUpdate)
                 {
-                    string CYMEVIA_UPDATE_FOLDER = AppDomain.CurrentDomain.BaseDirectory + "Patch_" + CYMEVIA_LATEST_VERSION + ".exe";
+                    string CYMEVIA_UPDATE_PATCH_FILE = AppDomain.CurrentDomain.BaseDirectory + "Patch_" + CYMEVIA_LATEST_VERSION + ".exe";
                     WebClient wc = new WebClient();
-                    wc.DownloadFile(CYMEVIA_UPDATE_DOWNLOAD_URL, CYMEVIA_UPDATE_FOLDER);
+                    wc.DownloadFile(CYMEVIA_UPDATE_DOWNLOAD_URL, CYMEVIA_UPDATE_PATCH_FILE);
                     Process CymeviaUpdate = new Process();
-                    CymeviaUpdate.StartInfo.FileName = CYMEVIA_UPDATE_FOLDER;
+                    CymeviaUpdate.StartInfo.FileName = CYMEVIA_UPDATE_PATCH_FILE;
                     CymeviaUpdate.StartInfo.Verb = "runas";
                     CymeviaUpdate.Start();
                 }

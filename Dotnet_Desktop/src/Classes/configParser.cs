@@ -198,12 +198,12 @@ namespace Dotnet_Desktop.Classes
             {
                 // The split limit of 2 keeps any '=' inside the value. For example "Dir=a=b" gives
                 // the key "Dir" and the value "a=b".
-                string[] _tmp = line.Split(new char[] { '=' }, 2);
+                string[] keyAndValue = line.Split(new char[] { '=' }, 2);
                 try
                 {
                     // A line with no '=' (a blank line or a comment header) yields one element, so
-                    // _tmp[1] throws and the line is skipped.
-                    _ChangeSetting(_tmp[0], _tmp[1]);
+                    // keyAndValue[1] throws and the line is skipped.
+                    _ChangeSetting(keyAndValue[0], keyAndValue[1]);
                 }
                 catch (IndexOutOfRangeException) { }
             }
@@ -214,10 +214,10 @@ namespace Dotnet_Desktop.Classes
             {
                 foreach (string line in File.ReadLines(schedulerConfig))
                 {
-                    string[] _tmp = line.Split(new char[] { '=' }, 2);
+                    string[] keyAndValue = line.Split(new char[] { '=' }, 2);
                     try
                     {
-                        _ChangeSetting(_tmp[0], _tmp[1]);
+                        _ChangeSetting(keyAndValue[0], keyAndValue[1]);
                     }
                     catch (IndexOutOfRangeException) { }
 

@@ -20,8 +20,8 @@ namespace ServiceClass
         /// Static timers are shared by every instance; each StartTimer call adds another Elapsed
         /// handler to the same timers.
         /// </summary>
-        private static System.Timers.Timer t = new System.Timers.Timer();
-        private static System.Timers.Timer md = new System.Timers.Timer();
+        private static System.Timers.Timer downloadTimer = new System.Timers.Timer();
+        private static System.Timers.Timer manualDownloadTimer = new System.Timers.Timer();
 
         private string PATHTO_CYMEVIA_UPDATE_EXE_FILE;
         private string PATHTO_CYMEVIA_LOCKFILE_FILE;
@@ -31,7 +31,7 @@ namespace ServiceClass
         private string CYMEVIA_REPORT_SAVE_PATH;
         private string CYMEVIA_MANUAL_DL_FILE;
         private Process PROCESS_CYMEVIA_UPDATE = new Process();
-        private static Random _r = new Random();
+        private static Random _random = new Random();
         /// <summary>
         /// Default interval of 50 minutes, in milliseconds.
         /// </summary>
@@ -84,19 +84,19 @@ namespace ServiceClass
 
         private void CheckSavePath()
         {
-            string strTest;
+            string line;
             StreamReader sr = new StreamReader(this.PATHTO_CYMEVIA_SECURE_CFG_FILE);
-            strTest = sr.ReadLine();
-            while (strTest != null)
+            line = sr.ReadLine();
+            while (line != null)
             {
-                if (strTest.Contains("SavePath="))
+                if (line.Contains("SavePath="))
                 {
                     // The last piece of the split is taken, so "SavePath=C:\Reports" gives
                     // "C:\Reports"; a later SavePath line overrides an earlier one.
-                    string[] bracketsArray = Regex.Split(strTest, "SavePath=");
-                    foreach (string inst in bracketsArray)
+                    string[] savePathParts = Regex.Split(line, "SavePath=");
+                    foreach (string part in savePathParts)
                     {
-                        this.CYMEVIA_REPORT_SAVE_PATH = inst;
+                        this.CYMEVIA_REPORT_SAVE_PATH = part;
                     }
                     // The save path is logged only on the first check.
                     if (LogEventReportPath == true)
@@ -105,7 +105,7 @@ namespace ServiceClass
                         LogEventReportPath = false;
                     }
                 }
-                strTest = sr.ReadLine();
+                line = sr.ReadLine();
             }
             sr.Close();
 
@@ -169,12 +169,12 @@ namespace ServiceClass
             try//Load timer interval from config
             {
                 StreamReader instream = new StreamReader(this.PATHTO_SERVICE_CONFIG_FILE);
-                string xmlStr = instream.ReadLine();
+                string minutes = instream.ReadLine();
                 instream.Close();
                 // Config holds minutes on the first line, for example 30 gives 1,800,000 ms.
                 // Values above 32767 overflow Int16 and fall back to the default.
-                this.TimerInt = Convert.ToInt16(xmlStr) * 60 * 1000;
-                LogEvent("Checking for results every " + xmlStr + " minutes", EventLogEntryType.Information);
+                this.TimerInt = Convert.ToInt16(minutes) * 60 * 1000;
+                LogEvent("Checking for results every " + minutes + " minutes", EventLogEntryType.Information);
             }
             catch//If it cant be loaded, use 50 minutes (3,000,000 miliseconds)
             {
@@ -186,19 +186,19 @@ namespace ServiceClass
             // random delay added, for example 50 minutes becomes 50 to 70 minutes.
             if (TimerInt == 60000)
             {
-                t.Interval = TimerInt;
+                downloadTimer.Interval = TimerInt;
             }
             else
             {
-                t.Interval = TimerInt + _r.Next(1200000);
+                downloadTimer.Interval = TimerInt + _random.Next(1200000);
             }             
-             t.Enabled = true;            // Enable the timer
-            t.Elapsed += new System.Timers.ElapsedEventHandler(tmrSchfile_Tick);
+             downloadTimer.Enabled = true;            // Enable the timer
+            downloadTimer.Elapsed += new System.Timers.ElapsedEventHandler(tmrSchfile_Tick);
 
             // Manual download requests are polled every 10 seconds.
-            md.Interval = 10000;
-            md.Enabled = true;
-            md.Elapsed += new System.Timers.ElapsedEventHandler(tmrManualDLCheck);
+            manualDownloadTimer.Interval = 10000;
+            manualDownloadTimer.Enabled = true;
+            manualDownloadTimer.Elapsed += new System.Timers.ElapsedEventHandler(tmrManualDLCheck);
             // Runs synchronously, so a missing secure config file throws out of StartTimer after
             // the timers are already enabled.
             CheckSavePath();
@@ -234,7 +234,7 @@ namespace ServiceClass
         {
             // Drops the random delay after the first tick so later ticks use the plain configured
             // interval.
-            t.Interval = this.TimerInt;
+            downloadTimer.Interval = this.TimerInt;
 
             if (File.Exists(this.PATHTO_CYMEVIA_UPDATE_EXE_FILE))
             {

@@ -31,7 +31,7 @@ namespace ServiceClass
                         // catch.
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     if (p.ProcessName.StartsWith("Update"))
@@ -39,7 +39,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     if (p.ProcessName.StartsWith("Wizard"))
@@ -47,7 +47,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     if (p.ProcessName.StartsWith("SecureMailUpdated"))
@@ -55,7 +55,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     if (p.ProcessName.StartsWith("SecureMail"))
@@ -63,7 +63,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     // Runs once per listed process whether or not anything was killed, so the lock
@@ -85,9 +85,9 @@ namespace ServiceClass
         /// Takes the pid as a string and parses it; GetProcessById throws if the process has
         /// already exited, so callers must catch.
         /// </summary>
-        public static void KillCalteviaTree(string args)
+        public static void KillCalteviaTree(string pid)
         {
-            int parentpid = int.Parse(args);
+            int parentpid = int.Parse(pid);
 
             Process parent = Process.GetProcessById(parentpid);
 
@@ -133,7 +133,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     if (p.ProcessName.StartsWith("Update"))
@@ -141,7 +141,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     if (p.ProcessName.StartsWith("Wizard"))
@@ -149,7 +149,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     if (p.ProcessName.StartsWith("SecureMailUpdated"))
@@ -157,7 +157,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                     if (p.ProcessName.StartsWith("SecureMail"))
@@ -165,7 +165,7 @@ namespace ServiceClass
                         string fileDescription = FileVersionInfo.GetVersionInfo(p.MainModule.FileName).FileDescription;
                         if (fileDescription.Contains("LaunchAnywhere"))
                         {
-                            KillCalteviaTree((p.Id).ToString());
+                            KillCalteviaTree(p.Id.ToString());
                         }
                     }
                 }

@@ -19,11 +19,11 @@ namespace ServiceClass
             {
                 FilePath = Directory + @"CYMEVIAScheduler.log";
             }
-            FileInfo fil = new FileInfo(FilePath);
+            FileInfo logFile = new FileInfo(FilePath);
 
             // Keeps one day of log plus one previous file: a log created over 24 hours ago is
             // renamed to ".1", replacing any older ".1".
-            if (fil.Exists && fil.CreationTime < DateTime.Now.AddDays(-1))
+            if (logFile.Exists && logFile.CreationTime < DateTime.Now.AddDays(-1))
             {
                 if (File.Exists(FilePath + ".1"))
                 {
