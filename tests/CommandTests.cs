@@ -69,6 +69,7 @@ namespace Galvalor.Tests
             Process running = Process.Start(updater, "30");
             Process exited = Process.Start("true");
             exited.WaitForExit();
+            Install.WriteSecureCfg("tester", Install.NewFolder());
             File.WriteAllText(Install.File("lockfile"), "");
             try
             {
